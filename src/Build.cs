@@ -1,0 +1,17 @@
+using System;
+using System.Reflection.Emit;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+
+namespace EvmeVio {
+  /// <summary>
+  /// Fixed build facts read by setup for version display and space checks.
+  /// </summary>
+  internal static class Build {
+    public const string Version = "1.3.3";
+    /// <summary>
+    /// Total application file size in bytes; long allows values beyond 2 GB.
+    /// </summary>
+    public const long AppBytes = 386839094;
+  }
+}
