@@ -7,7 +7,7 @@ namespace EvmeVio {
     readonly string folder=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", "CybeZo");   // the per-user folder Updater falls back to
     readonly List<Hot> hots=new List<Hot>();
     public SetupForm(string page){
-      Text="CybeZo Setup "+Build.Version; FormBorderStyle=FormBorderStyle.FixedSingle; MaximizeBox=false; DoubleBuffered=true; BackColor=Color.White; StartPosition=FormStartPosition.CenterScreen;
+      Text="CybeZo Setup "+Build.Version; FormBorderStyle=FormBorderStyle.FixedSingle; MaximizeBox=false; DoubleBuffered=true; BackColor=Color.White;
       using(var g=CreateGraphics()) s=g.DpiX/96; ClientSize=new Size((int)(520*s),(int)(300*s)); ShowPage(page=="installing"||page=="error"?page:"welcome");
     }
     void ShowPage(string p){ page=p; hots.Clear(); Invalidate(); }
