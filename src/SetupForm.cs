@@ -3,11 +3,12 @@ using System; using System.Collections.Generic; using System.Drawing; using Syst
 namespace EvmeVio {
   // ---- the setup window: every page is painted in OnPaint, and clicks act through the Hot areas drawn on it ----
   internal class SetupForm : Form {
-    string page; int code; long free; float s;   // s scales layout by the display's DPI
+    string page; int code; readonly long free; float s;   // s scales layout by the display's DPI
     readonly string folder=Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Programs", "CybeZo");   // the per-user folder Updater falls back to
     readonly List<Hot> hots=new List<Hot>();
     public SetupForm(string page){
       Text="CybeZo Setup "+Build.Version; FormBorderStyle=FormBorderStyle.FixedSingle; MaximizeBox=false; DoubleBuffered=true; BackColor=Color.White;
+      free=new DriveInfo(Path.GetPathRoot(folder)).AvailableFreeSpace;   // the space check: free space on the install folder's drive
       using(var g=CreateGraphics()) s=g.DpiX/96; ClientSize=new Size((int)(520*s),(int)(300*s)); ShowPage(page=="installing"||page=="error"?page:"welcome");
     }
     void ShowPage(string p){ page=p; hots.Clear(); Invalidate(); }
@@ -19,7 +20,6 @@ namespace EvmeVio {
         g.FillRectangle(Brushes.SteelBlue,0,0,w,64*s); g.DrawString("CybeZo",big,Brushes.White,16*s,16*s);
         string text;
         if(page=="welcome"){
-          free=new DriveInfo(Path.GetPathRoot(folder)).AvailableFreeSpace;   // the space check: free space on the install folder's drive
           text="Version "+Build.Version+"\nInstall folder: "+folder+"\nSpace needed: "+MB(Build.AppBytes)+"\nFree space: "+MB(free)+(free<Build.AppBytes?"\nThere is not enough space on this drive to install CybeZo.":"");
           var b=Area("install",new RectangleF(w-136*s,h-56*s,120*s,40*s)); g.FillRectangle(free<Build.AppBytes?Brushes.Gray:b.On?Brushes.RoyalBlue:Brushes.SteelBlue,b.Bounds);
           g.DrawString("Install",f,Brushes.White,b.Bounds,new StringFormat{Alignment=StringAlignment.Center,LineAlignment=StringAlignment.Center});

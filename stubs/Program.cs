@@ -9,8 +9,7 @@ static class Stub {
     if(!args.Contains("/S")){ Console.WriteLine("CybeZo started in "+Path.GetDirectoryName(self)); return 0; }
     string dir=string.Join(" ",args.SkipWhile(a=>!a.StartsWith("/D="))); if(dir=="") return 2;   // /D= is last and unquoted: the folder is the rest
     try { dir=dir.Substring(3); Directory.CreateDirectory(dir); File.Copy(self,Path.Combine(dir,"CybeZo.exe"),true);
-      string desk=Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-      if(!args.Contains("--no-desktop-shortcut")){ Directory.CreateDirectory(desk); File.WriteAllText(Path.Combine(desk,"CybeZo.lnk"),Path.Combine(dir,"CybeZo.exe")); }
+      if(!args.Contains("--no-desktop-shortcut")){ string desk=Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory); Directory.CreateDirectory(desk); File.WriteAllText(Path.Combine(desk,"CybeZo.lnk"),Path.Combine(dir,"CybeZo.exe")); }
     } catch(Exception e){ Console.Error.WriteLine(e.Message); return 3; }
     return 0;
   }
