@@ -1,7 +1,4 @@
 using System;
-using System.Reflection.Emit;
-using System.Security.Cryptography;
-using System.Windows.Forms;
 
 namespace EvmeVio {
   /// <summary>

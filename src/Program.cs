@@ -1,4 +1,4 @@
-using System; using System.Collections.Generic; using System.Drawing; using System.IO; using System.Diagnostics; using System.Windows.Forms; using System.Runtime.InteropServices; using System.Globalization; using System.Reflection; using System.Threading;
+using System; using System.Drawing; using System.IO; using System.Diagnostics; using System.Windows.Forms; using System.Runtime.InteropServices; using System.Reflection; using System.Threading;
 
 namespace EvmeVio {
   internal static class Program {
