@@ -16,7 +16,7 @@ namespace EvmeVio {
       // Snapshot mode renders a page offscreen to a PNG and exits without a message loop. The
       // value must contain ':' splitting page from path; with no colon IndexOf returns -1 and
       // Substring throws.
-      if(snapshot!=null){ int i=snapshot.IndexOf(':'); string pg=snapshot.Substring(0,i), path=snapshot.Substring(i+1); using(var f=new SetupForm(pg=="welcome"?"welcome":pg)){ f.CreateControl(); using(var bmp=new Bitmap(f.ClientSize.Width,f.ClientSize.Height)){ f.DrawToBitmap(bmp,new Rectangle(Point.Empty,f.ClientSize)); bmp.Save(path,System.Drawing.Imaging.ImageFormat.Png); } } return; }
+      if(snapshot!=null){ int i=snapshot.IndexOf(':'); string pg=snapshot.Substring(0,i), path=snapshot.Substring(i+1); using(var f=new SetupForm(pg)){ f.CreateControl(); using(var bmp=new Bitmap(f.ClientSize.Width,f.ClientSize.Height)){ f.DrawToBitmap(bmp,new Rectangle(Point.Empty,f.ClientSize)); bmp.Save(path,System.Drawing.Imaging.ImageFormat.Png); } } return; }
       Application.Run(new SetupForm(preview));
     }
   }
