@@ -52,5 +52,5 @@ namespace EvmeVio {
   /// <summary>
   /// Plain holder with public fields and no behaviour of its own.
   /// </summary>
-  internal class Hot { public RectangleF Bounds; public string Id; public bool On; public Hot(){} }
+  internal class Hot { public RectangleF Bounds; public string Id; public bool On; }
 }
